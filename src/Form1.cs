@@ -84,6 +84,7 @@ namespace WeldeTo
             InitializeComponent();
             SetCurrentProcessExplicitAppUserModelID(APP_ID);
             SetCurrentProcessExplicitAppUserModelID(APP_ID);
+            BuatShortcutAplikasi();
             Text = "Notifikasi Kerja Notaris PPAT";
             Width = 550;
             Height = 350;

@@ -1,0 +1,40 @@
+/*
+ * The settings dialog's checks on domain and folder (J2, J4).
+ */
+namespace WeldeTo.Tests
+{
+    public class PengaturanFormTests
+    {
+        [Theory]
+        [InlineData("127.0.0.1:80", "syvario")]
+        [InlineData("127.0.0.1", "a/b")]
+        public void Simpan_InvalidDomainOrFolder_WarnsAndStaysOpen(string domain, string namaAplikasi)
+        {
+            using PengaturanForm d = new("x", "y");
+            d.Show();
+            int kotak = 0;
+            Ui.Saat(Ui.KotakPesan, x => { kotak++; x.Close(); });
+
+            Ui.IsiPengaturan(d, domain, namaAplikasi);
+
+            Assert.Equal(1, kotak);
+            Assert.True(d.Visible);
+            Assert.Equal(DialogResult.None, d.DialogResult);
+            Assert.Equal("", d.Domain);
+        }
+
+        [Fact]
+        public void Simpan_ValidValues_AreTrimmedAndCloseWithOk()
+        {
+            PengaturanForm d = new("x", "y");
+            d.Show();
+
+            Ui.IsiPengaturan(d, " ::1 ", " kantor-1 ");
+
+            Assert.Equal(DialogResult.OK, d.DialogResult);
+            Assert.Equal("::1", d.Domain);
+            Assert.Equal("kantor-1", d.NamaAplikasi);
+            Assert.True(d.IsDisposed);
+        }
+    }
+}
