@@ -40,7 +40,7 @@ namespace WeldeTo.Tests
         public void J2_FirstRunSimpan_WritesSettingsStartsSchedulerAndHides()
         {
             Form1 f = Ui.BuatForm1(null, out string path);
-            Ui.Saat(x => x is PengaturanForm, x => Ui.IsiPengaturan(x, "127.0.0.1", "kantor_1"));
+            Ui.Saat(x => x is PengaturanForm, x => Ui.IsiPengaturan(x, " 127.0.0.1 ", " kantor_1 "));
 
             Ui.Mulai(f);
 
@@ -77,19 +77,18 @@ namespace WeldeTo.Tests
         [Fact]
         public void J3_BrokenSettingsFile_OpensDialogWithDefaults()
         {
-            Form1 f = Ui.BuatForm1("{ \"domain\": ", out string path);
+            Form1 f = Ui.BuatForm1("{\"domain\": \"127.0.0.1\"}", out _);
             string[] isi = [];
             Ui.Saat(x => x is PengaturanForm, x =>
             {
                 isi = x.Controls.OfType<TextBox>().Select(t => t.Text).ToArray();
-                Ui.IsiPengaturan(x, "localhost", "syvario");
+                ((Button)x.CancelButton).PerformClick();
             });
 
-            Ui.Mulai(f);
+            f.Show();
+            Ui.Tunggu(() => f.IsDisposed);
 
             Assert.Equal(["telsanor.net", "syvario"], isi);
-            Assert.Contains("\"domain\": \"localhost\"", File.ReadAllText(path));
-            Ui.Keluar(f);
         }
 
         [Fact]

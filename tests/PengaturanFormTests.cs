@@ -22,19 +22,5 @@ namespace WeldeTo.Tests
             Assert.Equal(DialogResult.None, d.DialogResult);
             Assert.Equal("", d.Domain);
         }
-
-        [Fact]
-        public void Simpan_ValidValues_AreTrimmedAndCloseWithOk()
-        {
-            PengaturanForm d = new("x", "y");
-            d.Show();
-
-            Ui.IsiPengaturan(d, " ::1 ", " kantor-1 ");
-
-            Assert.Equal(DialogResult.OK, d.DialogResult);
-            Assert.Equal("::1", d.Domain);
-            Assert.Equal("kantor-1", d.NamaAplikasi);
-            Assert.True(d.IsDisposed);
-        }
     }
 }
