@@ -36,7 +36,7 @@ namespace WeldeTo.Tests
         public static void Mulai(Form1 form)
         {
             form.Show();
-            Tunggu(() => form.IsDisposed || !form.Visible || Log(form).Contains("aktif."));
+            Tunggu(() => Log(form).Contains("aktif."));
         }
 
         /// <summary>Pumps messages until the condition holds, failing after the timeout.</summary>
