@@ -9,7 +9,7 @@ namespace WeldeTo.Tests
     {
         static Form1 MulaiDenganServer(int port)
         {
-            Form1 f = Ui.BuatForm1($"{{\"domain\": \"127.0.0.1:{port}\", \"namaAplikasi\": \"syvario\"}}", out _);
+            Form1 f = Ui.BuatForm1(Ui.Settings($"127.0.0.1:{port}", "syvario"), out _);
             Ui.Mulai(f);
             return f;
         }

@@ -8,9 +8,6 @@ namespace WeldeTo.Tests
     {
         const string Api = "/required/api/index.jsp?app=syvario&req=androidiosnotify";
 
-        static string Settings(string domain, string namaAplikasi) =>
-            $"{{\"domain\": \"{domain}\", \"namaAplikasi\": \"{namaAplikasi}\"}}";
-
         [Fact]
         public void J1_StartWithoutSettings_OpensDialogOverWindow_BatalEndsProgram()
         {
@@ -61,7 +58,7 @@ namespace WeldeTo.Tests
         [InlineData("TelsaNor.net", "API: https://TelsaNor.net/syvario")]
         public void J3_SavedSettings_NoDialog_HttpsOnlyForDefaultDomain(string domain, string api)
         {
-            Form1 f = Ui.BuatForm1(Settings(domain, "syvario"), out _);
+            Form1 f = Ui.BuatForm1(Ui.Settings(domain, "syvario"), out _);
             bool dialog = false;
             Ui.Saat(x => x is PengaturanForm, x => { dialog = true; x.Close(); });
 
@@ -94,7 +91,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void J4_SettingFromTray_Prefilled_OkSavesAndLogsNewUrl()
         {
-            Form1 f = Ui.BuatForm1(Settings("127.0.0.1", "lama"), out string path);
+            Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "lama"), out string path);
             Ui.Mulai(f);
             string[] isi = [];
             Ui.Saat(x => x is PengaturanForm, x =>
@@ -115,7 +112,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void J4_SettingBatal_ChangesNothing()
         {
-            string lama = Settings("127.0.0.1", "lama");
+            string lama = Ui.Settings("127.0.0.1", "lama");
             Form1 f = Ui.BuatForm1(lama, out string path);
             Ui.Mulai(f);
             Ui.Saat(x => x is PengaturanForm, x =>
@@ -134,7 +131,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void J5_J7_OpenFromTray_CloseAndMinimiseOnlyHide()
         {
-            Form1 f = Ui.BuatForm1(Settings("127.0.0.1", "syvario"), out _);
+            Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
             Ui.Mulai(f);
 
             Ui.Menu(f, "Buka").PerformClick();
@@ -142,7 +139,7 @@ namespace WeldeTo.Tests
             Assert.Contains("Menunggu jadwal pengecekan.", Ui.Log(f));
 
             f.Close();
-            Assert.False(f.Visible, "close");
+            Assert.False(f.Visible);
             Assert.False(f.IsDisposed);
 
             Ui.Menu(f, "Buka").PerformClick();
@@ -155,7 +152,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void J6_KeluarEndsProgramAndRemovesTrayIcon()
         {
-            Form1 f = Ui.BuatForm1(Settings("127.0.0.1", "syvario"), out _);
+            Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
             Ui.Mulai(f);
 
             Ui.Menu(f, "Keluar").PerformClick();
@@ -168,7 +165,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void J9_TesNotifikasi_ShowsSamplePopup()
         {
-            Form1 f = Ui.BuatForm1(Settings("127.0.0.1", "syvario"), out _);
+            Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
             Ui.Mulai(f);
             Ui.Menu(f, "Buka").PerformClick();
 

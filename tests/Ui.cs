@@ -14,6 +14,10 @@ namespace WeldeTo.Tests
         const BindingFlags Semua = BindingFlags.NonPublic | BindingFlags.Instance;
         static readonly List<System.Windows.Forms.Timer> menunggu = [];
 
+        /// <summary>The text of a settings.json as the program writes it.</summary>
+        public static string Settings(string domain, string namaAplikasi) =>
+            $"{{\"domain\": \"{domain}\", \"namaAplikasi\": \"{namaAplikasi}\"}}";
+
         /// <summary>
         /// Points the user's application data at a new folder, optionally writes settings.json
         /// there with the given text, and makes a Form1; settingsPath is where the program keeps
