@@ -316,9 +316,9 @@ namespace WeldeTo
             konfigurasiSiap = true;
         }
         /// <summary>
-        /// Reads the settings file into the fields and builds apiUrl. Invalid JSON, a missing key
-        /// or a non-string value lands in the catch, which restores defaults and leaves
-        /// konfigurasiSiap false so the startup dialog appears.
+        /// Reads the settings file into the fields and builds apiUrl. Invalid JSON, a missing key,
+        /// a non-string value or an empty domain or folder lands in the catch, which restores
+        /// defaults and leaves konfigurasiSiap false so the startup dialog appears.
         /// </summary>
         private void MuatPengaturan()
         {
@@ -347,6 +347,12 @@ namespace WeldeTo
                 // gives a usable URL.
                 domain = domain.Trim();
                 namaAplikasi = namaAplikasi.Trim();
+
+                // An empty value left after trimming counts as a broken file.
+                if (domain.Length == 0 || namaAplikasi.Length == 0)
+                {
+                    throw new FormatException();
+                }
 
                 BuatApiUrl();
                 konfigurasiSiap = true;
