@@ -83,7 +83,6 @@ namespace WeldeTo
         {
             InitializeComponent();
             SetCurrentProcessExplicitAppUserModelID(APP_ID);
-            SetCurrentProcessExplicitAppUserModelID(APP_ID);
             BuatShortcutAplikasi();
             Text = "Notifikasi Kerja Notaris PPAT";
             Width = 550;
