@@ -241,9 +241,9 @@ namespace WeldeTo
                 $"{skema}://" +
                 $"{domain}/" +
                 $"{Uri.EscapeDataString(namaAplikasi)}" +
-                $"/required/api/index.jsp" +
-                $"?app=syvario" +
-                $"&req=androidiosnotify";
+                "/required/api/index.jsp" +
+                "?app=syvario" +
+                "&req=androidiosnotify";
         }
 
         /// <summary>
