@@ -1,5 +1,5 @@
 /*
- * The scheduled check (J8), through Form1's own fetch against a server on this machine.
+ * The scheduled check, through Form1's own fetch against a server on this machine.
  */
 using System.Diagnostics;
 
@@ -15,7 +15,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J8_ScheduledSlot_FetchesOnce_OnePopupPerOverdueEntry_SixSecondsApart()
+        public void ScheduledSlot_FetchesOnce_OnePopupPerOverdueEntry_SixSecondsApart()
         {
             using Server server = new(
                 "[{\"nama\": \"A\", \"selisih\": -6}, {\"nama\": \"B\", \"selisih\": 3}, {\"nama\": \"C\", \"selisih\": -1}]");

@@ -1,5 +1,5 @@
 /*
- * The window, settings, tray and test-button jobs (J1 to J7, J9), through Form1 as the program
+ * The window, settings, tray and test-button jobs, through Form1 as the program
  * starts it, each on a settings folder of its own.
  */
 namespace WeldeTo.Tests
@@ -9,7 +9,7 @@ namespace WeldeTo.Tests
         const string Api = "/required/api/index.jsp?app=syvario&req=androidiosnotify";
 
         [Fact]
-        public void J1_StartWithoutSettings_OpensDialogOverWindow_BatalEndsProgram()
+        public void StartWithoutSettings_OpensDialogOverWindow_BatalEndsProgram()
         {
             Form1 f = Ui.BuatForm1(null, out string path);
             Form? pemilik = null;
@@ -34,7 +34,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J2_FirstRunSimpan_WritesSettingsStartsSchedulerAndHides()
+        public void FirstRunSimpan_WritesSettingsStartsSchedulerAndHides()
         {
             Form1 f = Ui.BuatForm1(null, out string path);
             Ui.Saat(x => x is PengaturanForm, x => Ui.IsiPengaturan(x, " 127.0.0.1 ", " kantor_1 "));
@@ -56,7 +56,7 @@ namespace WeldeTo.Tests
         [Theory]
         [InlineData("  127.0.0.1 ", "API: http://127.0.0.1/syvario")]
         [InlineData("TelsaNor.net", "API: https://TelsaNor.net/syvario")]
-        public void J3_SavedSettings_NoDialog_HttpsOnlyForDefaultDomain(string domain, string api)
+        public void SavedSettings_NoDialog_HttpsOnlyForDefaultDomain(string domain, string api)
         {
             Form1 f = Ui.BuatForm1(Ui.Settings(domain, "syvario"), out _);
             bool dialog = false;
@@ -72,7 +72,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J3_BrokenSettingsFile_OpensDialogWithDefaults()
+        public void BrokenSettingsFile_OpensDialogWithDefaults()
         {
             Form1 f = Ui.BuatForm1("{\"domain\": \"127.0.0.1\"}", out _);
             string[] isi = [];
@@ -89,7 +89,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J4_SettingFromTray_Prefilled_OkSavesAndLogsNewUrl()
+        public void SettingFromTray_Prefilled_OkSavesAndLogsNewUrl()
         {
             Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "lama"), out string path);
             Ui.Mulai(f);
@@ -110,7 +110,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J4_SettingBatal_ChangesNothing()
+        public void SettingBatal_ChangesNothing()
         {
             string lama = Ui.Settings("127.0.0.1", "lama");
             Form1 f = Ui.BuatForm1(lama, out string path);
@@ -129,7 +129,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J5_J7_OpenFromTray_CloseAndMinimiseOnlyHide()
+        public void OpenFromTray_CloseAndMinimiseOnlyHide()
         {
             Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
             Ui.Mulai(f);
@@ -150,7 +150,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J6_KeluarEndsProgramAndRemovesTrayIcon()
+        public void KeluarEndsProgramAndRemovesTrayIcon()
         {
             Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
             Ui.Mulai(f);
@@ -163,7 +163,7 @@ namespace WeldeTo.Tests
         }
 
         [Fact]
-        public void J9_TesNotifikasi_ShowsSamplePopup()
+        public void TesNotifikasi_ShowsSamplePopup()
         {
             Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
             Ui.Mulai(f);

@@ -1,5 +1,5 @@
 /*
- * The settings dialog's checks on domain and folder (J2, J4).
+ * The settings dialog's checks on domain and folder.
  */
 namespace WeldeTo.Tests
 {

@@ -1,5 +1,5 @@
 /*
- * The pop-up of J8 and J9 (J10).
+ * The pop-up that the scheduled check and the test button show.
  */
 using System.Diagnostics;
 using System.Drawing;
@@ -9,7 +9,7 @@ namespace WeldeTo.Tests
     public class PopupNotificationFormTests
     {
         [Fact]
-        public void J10_Popup_BorderlessAtBottomRight_ShowsRows_ClosesAfterFiveSeconds()
+        public void Popup_BorderlessAtBottomRight_ShowsRows_ClosesAfterFiveSeconds()
         {
             PopupNotificationForm popup = new("Nama", "Kategori", "Kerja", "Ket", "-2", "Petugas");
             Stopwatch sw = Stopwatch.StartNew();
