@@ -7,19 +7,12 @@ namespace WeldeTo.Tests
 {
     public class Form1FetchTests
     {
-        static Form1 MulaiDenganServer(int port)
-        {
-            Form1 f = Ui.BuatForm1(Ui.Settings($"127.0.0.1:{port}", "syvario"), out _);
-            Ui.Mulai(f);
-            return f;
-        }
-
         [Fact]
         public void ScheduledSlot_FetchesOnce_OnePopupPerOverdueEntry_SixSecondsApart()
         {
             using Server server = new(
                 "[{\"nama\": \"A\", \"selisih\": -6}, {\"nama\": \"B\", \"selisih\": 3}, {\"nama\": \"C\", \"selisih\": -1}]");
-            Form1 f = MulaiDenganServer(server.Port);
+            Form1 f = Ui.MulaiDengan($"127.0.0.1:{server.Port}");
             if (DateTime.Now.Second > 40)
             {
                 Thread.Sleep((61 - DateTime.Now.Second) * 1000);
@@ -59,7 +52,7 @@ namespace WeldeTo.Tests
         public void Fetch_NonArrayOrNoOverdueEntry_LogsWithoutPopup(string isi, string pesan)
         {
             using Server server = new(isi);
-            Form1 f = MulaiDenganServer(server.Port);
+            Form1 f = Ui.MulaiDengan($"127.0.0.1:{server.Port}");
 
             Task cek = (Task)Ui.Panggil(f, "CekApiAsync")!;
             Ui.Tunggu(() => cek.IsCompleted);
@@ -72,7 +65,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void Fetch_ServerDown_LogsGagal()
         {
-            Form1 f = MulaiDenganServer(Server.PortBebas());
+            Form1 f = Ui.MulaiDengan($"127.0.0.1:{Server.PortBebas()}");
 
             Task cek = (Task)Ui.Panggil(f, "CekApiAsync")!;
             Ui.Tunggu(() => cek.IsCompleted);

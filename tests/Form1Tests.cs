@@ -131,8 +131,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void OpenFromTray_CloseAndMinimiseOnlyHide()
         {
-            Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
-            Ui.Mulai(f);
+            Form1 f = Ui.MulaiDengan("127.0.0.1");
 
             Ui.Menu(f, "Buka").PerformClick();
             Assert.True(f.Visible);
@@ -152,8 +151,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void KeluarEndsProgramAndRemovesTrayIcon()
         {
-            Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
-            Ui.Mulai(f);
+            Form1 f = Ui.MulaiDengan("127.0.0.1");
 
             Ui.Menu(f, "Keluar").PerformClick();
 
@@ -165,8 +163,7 @@ namespace WeldeTo.Tests
         [Fact]
         public void TesNotifikasi_ShowsSamplePopup()
         {
-            Form1 f = Ui.BuatForm1(Ui.Settings("127.0.0.1", "syvario"), out _);
-            Ui.Mulai(f);
+            Form1 f = Ui.MulaiDengan("127.0.0.1");
             Ui.Menu(f, "Buka").PerformClick();
 
             f.Controls.OfType<Button>().Single(b => b.Text == "Tes Notifikasi").PerformClick();

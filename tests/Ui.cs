@@ -43,6 +43,14 @@ namespace WeldeTo.Tests
             Tunggu(() => Log(form).Contains("aktif."));
         }
 
+        /// <summary>Starts a Form1 whose saved settings hold this domain and the folder syvario.</summary>
+        public static Form1 MulaiDengan(string domain)
+        {
+            Form1 form = BuatForm1(Settings(domain, "syvario"), out _);
+            Mulai(form);
+            return form;
+        }
+
         /// <summary>Pumps messages until the condition holds, failing after the timeout.</summary>
         public static void Tunggu(Func<bool> kondisi, int ms = 10000)
         {
